@@ -8,10 +8,11 @@ using System;
 public class VersionChecker : MonoBehaviour
 {
     public static event Action<string> OnVersionChecked =  x => {};
+    [SerializeField] string url = "https://updates.example/virtual_school/version.html";
     
     void Start()
     {
-        StartCoroutine(GetRequest("https://updates.example/virtual_school/version.html"));
+        StartCoroutine(GetRequest(url));
     }
     
     IEnumerator GetRequest(string uri)
