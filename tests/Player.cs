@@ -17,13 +17,14 @@ sealed class Player : IDisposable
     readonly Process process;
     readonly StringBuilder log = new();
 
-    public Player(string steamUser, string versionUrl = null, string lang = "en_US.UTF-8")
+    public Player(string steamUser, string versionUrl = null, string lang = "en_US.UTF-8", string home = null)
     {
         var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "example.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
         info.Environment.Remove("STEAM_USER");
         if (steamUser != null) info.Environment["STEAM_USER"] = steamUser;
         info.Environment["VERSION_URL"] = versionUrl ?? VersionUrl;
         info.Environment["LANG"] = lang;
+        info.Environment["HOME"] = home ?? Directory.CreateTempSubdirectory().FullName;
         process = Process.Start(info);
         process.OutputDataReceived += (_, e) => { lock (log) log.AppendLine(e.Data); };
         process.BeginOutputReadLine();
@@ -70,9 +71,41 @@ sealed class Player : IDisposable
         return screen.Split("RoomID [Text \"ID: ")[1].Split('"')[0];
     }
 
+    /// <summary>alice creates a room; `roomId` is its ID.</summary>
+    public static Player Host(out string roomId, string home = null)
+    {
+        var alice = new Player(User("alice"), home: home);
+        alice.ScreenWith("CreateRoom");
+        alice.Send("click CreateRoom");
+        roomId = alice.RoomId();
+        return alice;
+    }
+
+    public void Join(string roomId)
+    {
+        ScreenWith("JoinRoom");
+        Send($"set InputField - Join Room={roomId}", "click JoinRoom");
+    }
+
+    /// <summary>alice creates a room and takes avatar 1; bob joins it and takes avatar 2.</summary>
+    public static Player Room(out Player bob, string home = null)
+    {
+        var alice = Host(out var roomId, home);
+        alice.Send("click Character1");
+        bob = new Player(User("bob"));
+        bob.Join(roomId);
+        bob.ScreenWith("ChooseCharacter");
+        bob.Send("click Character2");
+        alice.ScreenWith("Nickname [Text \"bob");
+        bob.ScreenWith("Nickname [Text \"alice");
+        return alice;
+    }
+
+    /// <summary>The end of input ends the game, which leaves its room.</summary>
     public void Dispose()
     {
-        if (!process.HasExited) process.Kill();
+        process.StandardInput.Close();
+        if (!process.WaitForExit(5000)) process.Kill();
     }
 
     /// <summary>An HTTP server on this machine that answers every request with `body`; returns its version address.</summary>

@@ -4,25 +4,10 @@ using Xunit;
 /// <summary>Rooms: create, join from a second copy of the game, leave.</summary>
 public class RoomTests
 {
-    static Player Host(out string roomId)
-    {
-        var alice = new Player(Player.User("alice"));
-        alice.ScreenWith("CreateRoom");
-        alice.Send("click CreateRoom");
-        roomId = alice.RoomId();
-        return alice;
-    }
-
-    static void Join(Player player, string roomId)
-    {
-        player.ScreenWith("JoinRoom");
-        player.Send($"set InputField - Join Room={roomId}", "click JoinRoom");
-    }
-
     [Fact]
     public void CreatingARoomOpensTheClassroomWithItsId()
     {
-        using var alice = Host(out var roomId);
+        using var alice = Player.Host(out var roomId);
         Assert.Matches(new Regex("^[0-9]+$"), roomId);
         Assert.Contains($"lobby id: {roomId}", alice.Log);
     }
@@ -43,23 +28,22 @@ public class RoomTests
     [Fact]
     public void ASecondPlayerJoinsTheRoomByItsId()
     {
-        using var alice = Host(out var roomId);
+        using var alice = Player.Host(out var roomId);
         using var bob = new Player(Player.User("bob"));
-        Join(bob, roomId);
+        bob.Join(roomId);
         Assert.Equal(roomId, bob.RoomId());
         Assert.Contains("members: 2/20", bob.Log);
-        alice.WaitFor("bob");
-        Assert.Matches(new Regex("bob[0-9a-f]+joined"), alice.Log);
+        Assert.Matches(new Regex("bob[0-9a-f]+joined"), alice.WaitFor("joined"));
     }
 
     [Fact]
     public void JoiningWithABadIdShowsWhy()
     {
         using var bob = new Player(Player.User("bob"));
-        Join(bob, "abc");
+        bob.Join("abc");
         Assert.Contains("Message [Text \"Invalid ID.\"]", bob.ScreenWith("ErrorDialog"));
         bob.Send("click OK");
-        Join(bob, "12345");
+        bob.Join("12345");
         Assert.Contains("Message [Text \"Unable to connect. Verify the room ID and your internet connection.\"]", bob.ScreenWith("ErrorDialog"));
         Assert.DoesNotContain("interactable=False", bob.Screen());
     }
@@ -67,9 +51,9 @@ public class RoomTests
     [Fact]
     public void LeavingGoesBackToTheMenuAndTheOthersSeeIt()
     {
-        using var alice = Host(out var roomId);
+        using var alice = Player.Host(out var roomId);
         using var bob = new Player(Player.User("bob"));
-        Join(bob, roomId);
+        bob.Join(roomId);
         bob.RoomId();
         bob.Send("key Escape");
         bob.ScreenWith("Leave");

@@ -55,7 +55,6 @@ namespace UnityEngine
                 foreach (var b in behaviours.Where(b => b.started && Alive(b))) b.Call("Update");
                 foreach (var b in behaviours.Where(Alive)) b.StepCoroutines();
                 EndFrame();
-                if (showScreen) Screen();
                 Thread.Sleep(Math.Max(0, 16 - (int)((clock.Elapsed.TotalSeconds - now) * 1000)));
             }
             destroying.UnionWith(roots);
@@ -70,6 +69,7 @@ namespace UnityEngine
                 destroying.Clear();
                 list.ForEach(Kill);
             }
+            if (showScreen) Screen();
             if (sceneToLoad == null) return;
             var scene = sceneToLoad;
             sceneToLoad = null;
@@ -132,7 +132,7 @@ namespace UnityEngine
             foreach (var h in g.components.OfType<IPointerEnterHandler>().ToList()) h.OnPointerEnter(new PointerEventData());
         }
 
-        /// <summary>What the frame shows, printed at its end.</summary>
+        /// <summary>What the frame shows, printed at its end, before a scene that it loads.</summary>
         static void Screen()
         {
             showScreen = false;

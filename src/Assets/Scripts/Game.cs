@@ -177,6 +177,7 @@ public class Game : MonoBehaviour {
     public void ToggleAudio(bool audioOn)
     {
         this.audioOn = audioOn;
+        steamP2PNetworkManager.GetComponent<AudioSource>().mute = !audioOn;
     }
 
     public void HideErrorDialog()

@@ -92,7 +92,7 @@ public class SteamP2PNetworkManager : MonoBehaviour
 		{
 			byte[] msgByte = new byte[bytes.Length - 1];
 			Buffer.BlockCopy(bytes, 0, msgByte, 0, bytes.Length - 1);
-			OnSlideReceived(bytes);
+			OnSlideReceived(msgByte);
 		}
 	}
 
