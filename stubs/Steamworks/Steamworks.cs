@@ -25,7 +25,7 @@ namespace Steamworks
         public bool IsMe => Id == SteamClient.SteamId;
     }
 
-    public enum P2PSend { Unreliable, UnreliableNoDelay, Reliable, ReliableWithBuffering }
+    public enum P2PSend { Reliable }
 
     public static class SteamClient
     {
