@@ -87,12 +87,12 @@ sealed class Player : IDisposable
         Send($"set InputField - Join Room={roomId}", "click JoinRoom");
     }
 
-    /// <summary>alice creates a room and takes avatar 1; bob joins it and takes avatar 2.</summary>
+    /// <summary>alice creates a room and takes avatar 1; bob, whose system writes decimals with a comma, joins it and takes avatar 2.</summary>
     public static Player Room(out Player bob, string home = null)
     {
         var alice = Host(out var roomId, home);
         alice.Send("click Character1");
-        bob = new Player(User("bob"));
+        bob = new Player(User("bob"), lang: "de_DE.UTF-8");
         bob.Join(roomId);
         bob.ScreenWith("ChooseCharacter");
         bob.Send("click Character2");

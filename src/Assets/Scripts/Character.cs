@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -79,7 +80,7 @@ public class Character : MonoBehaviour
             {
                 elapsedTime = 0;
                 transform.hasChanged = false;
-                steamP2PNetworkManager.lobby.SendChatString(Steamworks.SteamClient.SteamId+"|transform|"+transform.position.x+"/"+transform.position.y+"/"+transform.position.z+"|"+transform.rotation.eulerAngles.x+"/"+transform.rotation.eulerAngles.y+"/"+transform.rotation.eulerAngles.z+"|"+animator.GetInteger("state"));
+                steamP2PNetworkManager.lobby.SendChatString(Steamworks.SteamClient.SteamId+"|transform|"+transform.position.x.ToString(CultureInfo.InvariantCulture)+"/"+transform.position.y.ToString(CultureInfo.InvariantCulture)+"/"+transform.position.z.ToString(CultureInfo.InvariantCulture)+"|"+transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture)+"/"+transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture)+"/"+transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture)+"|"+animator.GetInteger("state"));
             }
         }
         UpdateCanvas();

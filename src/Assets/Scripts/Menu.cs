@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -106,7 +107,7 @@ public class Menu : MonoBehaviour {
     /// <param name="prefabName">Nome do prefab</param>
     /// <param name="characterGO">O personagem</param>
     private void CreateRemoteCharacter(string prefabName, GameObject characterGO) {
-        GameObject.Find("SteamP2PNetworkManager").GetComponent<SteamP2PNetworkManager>().lobby.SendChatString(Steamworks.SteamClient.SteamId+"|instantiate|"+prefabName+"|"+characterGO.transform.position.x+"/"+characterGO.transform.position.y+"/"+characterGO.transform.position.z+"|"+characterGO.transform.rotation.eulerAngles.x+"/"+characterGO.transform.rotation.eulerAngles.y+"/"+characterGO.transform.rotation.eulerAngles.z+"|"+Steamworks.SteamClient.Name);
+        GameObject.Find("SteamP2PNetworkManager").GetComponent<SteamP2PNetworkManager>().lobby.SendChatString(Steamworks.SteamClient.SteamId+"|instantiate|"+prefabName+"|"+characterGO.transform.position.x.ToString(CultureInfo.InvariantCulture)+"/"+characterGO.transform.position.y.ToString(CultureInfo.InvariantCulture)+"/"+characterGO.transform.position.z.ToString(CultureInfo.InvariantCulture)+"|"+characterGO.transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture)+"/"+characterGO.transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture)+"/"+characterGO.transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture)+"|"+Steamworks.SteamClient.Name);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,7 +38,7 @@ public class SteamP2PNetworkManager : MonoBehaviour
 	void OnLobbyMemberJoined(Lobby lobby, Friend friend)
     {
         Debug.Log(friend.Name+"joined");
-        GameObject.Find("SteamP2PNetworkManager").GetComponent<SteamP2PNetworkManager>().lobby.SendChatString(SteamClient.SteamId + "|instantiate|" + player.name + "|" + player.transform.position.x + "/" + player.transform.position.y + "/" + player.transform.position.z + "|" + player.transform.rotation.eulerAngles.x + "/" + player.transform.rotation.eulerAngles.y + "/" + player.transform.rotation.eulerAngles.z + "|" + SteamClient.Name);
+        GameObject.Find("SteamP2PNetworkManager").GetComponent<SteamP2PNetworkManager>().lobby.SendChatString(SteamClient.SteamId + "|instantiate|" + player.name + "|" + player.transform.position.x.ToString(CultureInfo.InvariantCulture) + "/" + player.transform.position.y.ToString(CultureInfo.InvariantCulture) + "/" + player.transform.position.z.ToString(CultureInfo.InvariantCulture) + "|" + player.transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture) + "/" + player.transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture) + "/" + player.transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture) + "|" + SteamClient.Name);
     }
 
 	void OnLobbyMemberLeave(Lobby lobby, Friend friend)
@@ -108,9 +109,9 @@ public class SteamP2PNetworkManager : MonoBehaviour
 			GameObject temp = (GameObject)Instantiate(Resources.Load(parts[2]));
 			temp.name = parts[0];
 			string[] vecS = parts[3].Split('/');
-			Vector3 vecP = new Vector3(float.Parse(vecS[0]),float.Parse(vecS[1]),float.Parse(vecS[2]));
+			Vector3 vecP = new Vector3(float.Parse(vecS[0], CultureInfo.InvariantCulture),float.Parse(vecS[1], CultureInfo.InvariantCulture),float.Parse(vecS[2], CultureInfo.InvariantCulture));
 			string[] vecstr = parts[4].Split('/');
-			Vector3 vecE = new Vector3(float.Parse(vecstr[0]),float.Parse(vecstr[1]),float.Parse(vecstr[2]));
+			Vector3 vecE = new Vector3(float.Parse(vecstr[0], CultureInfo.InvariantCulture),float.Parse(vecstr[1], CultureInfo.InvariantCulture),float.Parse(vecstr[2], CultureInfo.InvariantCulture));
 			temp.transform.position = vecP;
 			temp.transform.eulerAngles = vecE;
 			temp.GetComponent<Character>().SetNickname(parts[5]);
@@ -121,10 +122,10 @@ public class SteamP2PNetworkManager : MonoBehaviour
 		{
 			GameObject temp = GameObject.Find(parts[0]);
 			string[] vecS = parts[2].Split('/');
-			Vector3 vecP = new Vector3(float.Parse(vecS[0]),float.Parse(vecS[1]),float.Parse(vecS[2]));
+			Vector3 vecP = new Vector3(float.Parse(vecS[0], CultureInfo.InvariantCulture),float.Parse(vecS[1], CultureInfo.InvariantCulture),float.Parse(vecS[2], CultureInfo.InvariantCulture));
 			temp.transform.position = vecP;
 			string[] vecK = parts[3].Split('/');
-			Vector3 vecR = new Vector3(float.Parse(vecK[0]),float.Parse(vecK[1]),float.Parse(vecK[2]));
+			Vector3 vecR = new Vector3(float.Parse(vecK[0], CultureInfo.InvariantCulture),float.Parse(vecK[1], CultureInfo.InvariantCulture),float.Parse(vecK[2], CultureInfo.InvariantCulture));
 			temp.transform.eulerAngles = vecR;
 			temp.GetComponent<Animator>().SetInteger("state", int.Parse(parts[4]));
 		}
