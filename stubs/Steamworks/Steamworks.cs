@@ -197,7 +197,12 @@ namespace Steamworks
             return true;
         }
 
-        public static bool AcceptP2PSessionWithUser(SteamId user) => accepted.Add(user) || true;
+        public static bool AcceptP2PSessionWithUser(SteamId user)
+        {
+            accepted.Add(user);
+            return true;
+        }
+
         public static bool IsP2PPacketAvailable(int channel = 0) => Packets().Any();
 
         public static P2Packet? ReadP2PPacket(int channel = 0)
